@@ -127,7 +127,7 @@ public class Puzzle : MonoBehaviour
         {                               
             TurnOff();
 
-            GetMoveToAction().SetNewTarget( GetStartPosition() , 0.04f, keepMovingInManager:false);
+            GetMoveToAction().SetNewTarget( GetStartPosition() , 0.04f, disableWhenPositionReached:false);
             GetColorToAction().RequireColor(inactiveColor, 0.04f);
 
             GetMoveToAction().onTargetPositionReached.AddListener(delegate {
@@ -160,7 +160,7 @@ public class Puzzle : MonoBehaviour
         {                     
             TurnOff();
 
-            GetMoveToAction().SetNewTarget( GetBasePosition() , 0.07f, keepMovingInManager:false);
+            GetMoveToAction().SetNewTarget( GetBasePosition() , 0.07f, disableWhenPositionReached:false);
 
             GetMoveToAction().onTargetPositionReached.AddListener(delegate {
                 ChangeState(PuzzleState.Completed);
