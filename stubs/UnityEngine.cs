@@ -380,7 +380,7 @@ namespace UnityEngine
         private static GameObject hovered;
         private static bool mousePressed;
 
-        public static double time => frameCount * (double) Time.deltaTime;
+        internal static double time => frameCount * (double) Time.deltaTime;
 
         /// <summary>
         /// The mouse button goes down in the next frame.
