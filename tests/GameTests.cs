@@ -54,8 +54,8 @@ public class GameTests
 
     private static Color ColorOf(Component component) => component.GetComponent<SpriteRenderer>().color;
 
-    private List<SpriteRenderer> Ghosts() => scene.Pieces().Count == 0 ? new List<SpriteRenderer>() :
-        scene.Pieces()[0].transform.parent.Cast<Transform>().Where(t => t.GetComponent<Puzzle>() == null).Select(t => t.GetComponent<SpriteRenderer>()).ToList();
+    private List<SpriteRenderer> Ghosts() => scene.board.transform.Cast<Transform>().SelectMany(container => container.Cast<Transform>())
+        .Where(t => t.GetComponent<Puzzle>() == null).Select(t => t.GetComponent<SpriteRenderer>()).ToList();
 
     [Fact]
     public void StageStartCutsTheFirstPictureIntoPiecesWithGhosts()
