@@ -38,6 +38,7 @@ public class ObjectInputController : MonoBehaviour
     private float focusTime = 0;
     private float gazeLostTime = 0;
     private bool focusKeptEventSent = false;
+    private bool isDisabling = false;
 
     /// <summary>
     /// Components
@@ -52,7 +53,9 @@ public class ObjectInputController : MonoBehaviour
     private void Awake() 
     {              
         // Reuses an existing GazeAware so two are never attached to one object.
-        gazeAware = GetComponent<GazeAware>() ?? gameObject.AddComponent< GazeAware >();
+        gazeAware = GetComponent<GazeAware>();
+        if(gazeAware == null)
+            gazeAware = gameObject.AddComponent< GazeAware >();
     }
 
     private void Start() 
@@ -64,9 +67,11 @@ public class ObjectInputController : MonoBehaviour
 
     private void OnDisable()
     {
-        // Runs before enabled turns false, so IsValid still passes and onBlur is raised.
+        // Runs after enabled turns false, so IsValid lets Blur through while this runs.
+        isDisabling = true;
         if(blurOnDisable)
             Blur();
+        isDisabling = false;
     }
 
     public void ResetAndEnable()
@@ -216,7 +221,7 @@ public class ObjectInputController : MonoBehaviour
 
     protected bool IsValid()
     {                
-        if(enabled == false)
+        if(enabled == false && isDisabling == false)
             return false;                                
     
         return true;
@@ -250,6 +255,8 @@ public class ObjectInputController : MonoBehaviour
                         gazeLostTime = gazeLostTime + Time.deltaTime ;
                 }
             }            
+            else
+                gazeLostTime = 0;
         }
 
         // Strict comparison: with focusKeptTime 1 the event fires on the first frame focusTime

@@ -220,13 +220,15 @@ public class Puzzle : MonoBehaviour
     
     protected MoveToPosition GetMoveToAction()
     {
-        // Lazily adds the mover on first use.
-        return gameObject.GetComponent<MoveToPosition>() ?? gameObject.AddComponent<MoveToPosition>();
+        // Lazily adds the mover on first use; the engine's == sees a missing component, ?? would not.
+        MoveToPosition moveToPosition = gameObject.GetComponent<MoveToPosition>();
+        return moveToPosition != null ? moveToPosition : gameObject.AddComponent<MoveToPosition>();
     }
 
     protected ColorToAction GetColorToAction()
     {        
-        return gameObject.GetComponent<ColorToAction>() ?? gameObject.AddComponent<ColorToAction>();       
+        ColorToAction colorToAction = gameObject.GetComponent<ColorToAction>();
+        return colorToAction != null ? colorToAction : gameObject.AddComponent<ColorToAction>();       
     }
 
     /// <summary>

@@ -42,10 +42,10 @@ public class PuzzleBoard : MonoBehaviour
         this.imageTexture = puzzleSprite.texture;
 
         // A positive count overrides inspector sizes with a square grid; 10 gives floor(sqrt 10) =
-        // 3, so 3 by 3 pieces.
+        // 3, so 3 by 3 pieces. Capped at 25, the slots ShufflePuzzles scatters the pieces to.
         if(PuzzleBoardSettings.GetPuzzlesCount() > 0)
         {
-            this.cols = (int) Mathf.Sqrt(PuzzleBoardSettings.GetPuzzlesCount());
+            this.cols = (int) Mathf.Sqrt(Mathf.Min(PuzzleBoardSettings.GetPuzzlesCount(), 25));
             this.rows = this.cols;                 
         }                        
         
@@ -247,7 +247,7 @@ public class PuzzleBoard : MonoBehaviour
             // Shuffle is an extension not shown; it reorders positions in place.
             positions.Shuffle();
 
-            // Needs at least as many slots as pieces or indexing throws; the grid yields 26 slots.
+            // Needs at least as many slots as pieces or indexing throws; the grid yields 25 slots.
             foreach (Puzzle puzzle in puzzles)
             {                       
                 Vector3 offset = new Vector3();

@@ -82,6 +82,7 @@ public class PuzzleGenerator : MonoBehaviour
         }
 
         newPuzzleTexture.Apply();         
+        Destroy(newPuzzleShapeMask);
 
         // Set initial position of puzzle strictly according to its place
         Vector3 basePosition =  new Vector3(ComputeBasePosition().x, ComputeBasePosition().y, transform.localPosition.z);

@@ -193,7 +193,7 @@ namespace UnityEngine
         internal bool awake, started;
 
         /// <summary>
-        /// OnDisable runs while enabled still reads true.
+        /// Set before OnEnable or OnDisable runs, so OnDisable reads false.
         /// </summary>
         public bool enabled
         {
@@ -203,15 +203,10 @@ namespace UnityEngine
                 if (value == enabledState)
                     return;
 
-                bool live = awake && gameObject.activeInHierarchy;
-
-                if (!value && live)
-                    Send("OnDisable");
-
                 enabledState = value;
 
-                if (value && live)
-                    Send("OnEnable");
+                if (awake && gameObject.activeInHierarchy)
+                    Send(value ? "OnEnable" : "OnDisable");
             }
         }
 

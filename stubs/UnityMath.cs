@@ -95,6 +95,7 @@ namespace UnityEngine
     {
         public static float Sqrt(float f) => MathF.Sqrt(f);
         public static float Abs(float f) => Math.Abs(f);
+        public static int Min(int a, int b) => Math.Min(a, b);
     }
 
     public static class Random

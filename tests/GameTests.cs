@@ -217,6 +217,12 @@ public class GameTests
         Engine.Frame();
 
         Assert.Equal(4, scene.Pieces().Count);
+
+        // The scatter has 25 slots, so a larger count gives 5 by 5 pieces, which scatter.
+        scene.settings.SetPuzzlesCount(36);
+        scene.game.GoToNextStage();
+        Engine.Run(2.5f);
+        Assert.Equal(25, scene.Pieces().Count);
     }
 
     [Fact]
