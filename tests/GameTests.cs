@@ -8,7 +8,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// One test a job of the game, on the start's scene, then the rules that the jobs rest on.
+/// One test for each thing the game does, on the start's scene, then the rules these rest on.
 /// </summary>
 public class GameTests
 {
