@@ -244,7 +244,7 @@ public class PuzzleBoard : MonoBehaviour
         {            
             int index = 0;     
             
-            // Shuffle is an extension not shown; it reorders positions in place.
+            // Shuffle (ListExtensions) reorders positions in place.
             positions.Shuffle();
 
             // Needs at least as many slots as pieces or indexing throws; the grid yields 25 slots.
