@@ -7,7 +7,7 @@ public class ScreenGazeCursor : MonoBehaviour
 {
     private void Update() 
     {
-        Vector2 position = (Vector2) InputController.GetInstance().GetCursorWorldPosition();
+        Vector2 position = InputController.GetInstance().GetCursorWorldPosition();
         this.transform.position = new Vector3(position.x, position.y, transform.position.z);
     }
 }
